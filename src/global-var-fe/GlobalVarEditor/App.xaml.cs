@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace GlobalVarEditor;
+
+public partial class App : Application
+{
+}
