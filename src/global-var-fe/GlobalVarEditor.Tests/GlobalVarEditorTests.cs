@@ -13,7 +13,7 @@ public class GlobalVarEditorTests : IDisposable
     public void Dispose() => File.Delete(_path);
 
     [Fact]
-    public void Open_LoadsEachNameValueAndDetectedType()
+    public void Open_LoadsEachNameValueAndStoredType()
     {
         File.WriteAllText(_path, """
             [
@@ -21,7 +21,9 @@ public class GlobalVarEditorTests : IDisposable
               { "name": "lungo", "type": 3, "value": 3000000000 },
               { "name": "decimale", "type": 1, "value": 1.5 },
               { "name": "attivo", "type": 4, "value": true },
-              { "name": "testo", "type": 2, "value": "ciao" }
+              { "name": "testo", "type": 2, "value": "ciao" },
+              { "name": "codice", "type": 2, "value": "007" },
+              { "name": "sfondo", "type": 6, "value": 16711680 }
             ]
             """);
 
@@ -29,7 +31,8 @@ public class GlobalVarEditorTests : IDisposable
 
         Assert.Equal(
             [("intero", "42", GVType.Int), ("lungo", "3000000000", GVType.Long), ("decimale", "1.5", GVType.Double),
-             ("attivo", "true", GVType.Bool), ("testo", "ciao", GVType.String)],
+             ("attivo", "true", GVType.Bool), ("testo", "ciao", GVType.String),
+             ("codice", "007", GVType.String), ("sfondo", "16711680", GVType.Color)],
             entries.Select(e => (e.Name, e.Value, e.Type)));
     }
 

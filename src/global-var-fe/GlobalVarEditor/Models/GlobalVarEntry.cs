@@ -24,7 +24,7 @@ public class GlobalVarEntry : INotifyPropertyChanged
     public GVType Type
     {
         get => _type;
-        private set
+        internal set
         {
             if (_type == value) return;
             _type = value;

@@ -41,7 +41,11 @@ public static class GlobalVarFileService
             entries.Add(new GlobalVarEntry
             {
                 Name = name,
-                Value = value
+                Value = value,
+                Type = element.TryGetProperty("type", out var typeProp)
+                       && typeProp.ValueKind == JsonValueKind.Number && typeProp.TryGetInt32(out var type)
+                    ? (GVType)type
+                    : GVTypeDetector.Detect(value)
             });
         }
 
