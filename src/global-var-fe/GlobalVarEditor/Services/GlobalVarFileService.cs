@@ -38,15 +38,17 @@ public static class GlobalVarFileService
                 };
             }
 
-            entries.Add(new GlobalVarEntry
+            var entry = new GlobalVarEntry
             {
                 Name = name,
-                Value = value,
-                Type = element.TryGetProperty("type", out var typeProp)
-                       && typeProp.ValueKind == JsonValueKind.Number && typeProp.TryGetInt32(out var type)
-                    ? (GVType)type
-                    : GVTypeDetector.Detect(value)
-            });
+                Value = value
+            };
+
+            if (element.TryGetProperty("type", out var typeProp)
+                && typeProp.ValueKind == JsonValueKind.Number && typeProp.TryGetInt32(out var type))
+                entry.Type = (GVType)type;
+
+            entries.Add(entry);
         }
 
         return entries;
